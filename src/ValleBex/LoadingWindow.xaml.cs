@@ -57,7 +57,8 @@ namespace ValleBex
 
         private void Rectangle_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            this.DragMove();
+            if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
+                this.DragMove();
         }
 
         private void LoadingBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

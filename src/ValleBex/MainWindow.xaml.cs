@@ -224,6 +224,7 @@ namespace ValleBex
 
                         using (var response = await client.GetAsync(fileInfo.url, HttpCompletionOption.ResponseHeadersRead))
                         {
+                            response.EnsureSuccessStatusCode();
                             long totalBytesForFile = response.Content.Headers.ContentLength ?? 0;
                             totalBytes += totalBytesForFile;
 
@@ -241,6 +242,7 @@ namespace ValleBex
                                             byte[] buffer = new byte[8192];
                                             int bytesRead;
                                             long totalBytesRead = 0;
+                                            lastBytes = 0;
 
                                             while ((bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
                                             {
@@ -381,7 +383,8 @@ namespace ValleBex
 
         private void Rectangle_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            DragMove();
+            if (e.ChangedButton == MouseButton.Left)
+                DragMove();
         }
 
         private void Ellipse_MouseDown(object sender, MouseButtonEventArgs e)
@@ -430,7 +433,8 @@ namespace ValleBex
                     }
 
                     Button_StartGame.IsEnabled = true;
-                    TextBlock_StartGame.Text = "ИГРАТЬ";
+                    if (TextBlock_StartGame.Text != "ПРОВЕРИТЬ")
+                        TextBlock_StartGame.Text = "ИГРАТЬ";
                 }
                 else if (File.Exists(Path.Combine(Environment.CurrentDirectory, "ObneDor.exe")))
                 {
