@@ -67,8 +67,8 @@ namespace ValleBex
             }
             catch (Exception)
             {
-                Version = "v1.0.0";
-                VersionLabel.Text = "v1.0.0 | v1.0.0";
+                Version = $"v{VERSION}";
+                VersionLabel.Text = $"v{VERSION} | v{VERSION}";
             }
         }
 
